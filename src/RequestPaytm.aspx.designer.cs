@@ -1,0 +1,4 @@
+public partial class PaymentGateway_RequestPaytm
+{
+    protected global::System.Web.UI.WebControls.HiddenField hidCallFormPost;
+}
