@@ -2,7 +2,7 @@
 # Installs what is missing, builds, and starts PostgreSQL, the Paytm stand-in and the site.
 set -e
 cd "$(dirname "$0")"
-if ! command -v fastcgi-mono-server4 nginx pg_ctlcluster >/dev/null; then
+if ! hash fastcgi-mono-server4 nginx pg_ctlcluster 2>/dev/null; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel mono-fastcgi-server4 nginx-light postgresql
 fi
