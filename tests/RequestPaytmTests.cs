@@ -13,7 +13,7 @@ public class RequestPaytmTests
         new WebClient().DownloadString("http://127.0.0.1:8090/RequestPaytm.aspx?QS=" + Uri.EscapeDataString(string.Join("|", strFields)));
 
     static string Pay(string strOrderId, string strBankId, string strAmount, string strBankCode, string strUPIId) =>
-        Get(strBankId, strAmount, "INR", "u", "MID001", "1", strOrderId, "http://127.0.0.1:8092", "r", "abcdefgh12345678", strBankCode, strUPIId, "P1");
+        Get(strBankId, strAmount, "INR", "u", "MID001", "1", strOrderId, "b", "r", "abcdefgh12345678", strBankCode, strUPIId, "P1");
 
     static long Rows(string strOrderId)
     {

@@ -42,7 +42,7 @@ namespace FT.PGBL
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
                 try
                 {
-                    return client.UploadString(dctParam["BankUrl"] + "/theia/api/v1/" + strApi + "?mid=" + dctParam["Mid"] + "&orderId=" + dctParam["TransRefNo"],
+                    return client.UploadString(ConfigurationManager.AppSettings["PaytmBankUrl"] + "/theia/api/v1/" + strApi + "?mid=" + dctParam["Mid"] + "&orderId=" + dctParam["TransRefNo"],
                         "{\"body\":" + strBody + ",\"head\":" + JsonConvert.SerializeObject(dctHead) + "}");
                 }
                 catch (WebException ex)
