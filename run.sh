@@ -12,8 +12,7 @@ runuser -u postgres -- psql -qc "CREATE USER paymentgateway PASSWORD 'paymentgat
 runuser -u postgres -- createdb -O paymentgateway paymentgateway 2>/dev/null || true
 PGPASSWORD=paymentgateway psql -h 127.0.0.1 -U paymentgateway -qf src/App_Data/schema.sql
 mkdir -p .run
-nginx -c "$PWD/.run/nginx.conf" -s stop 2>/dev/null || true
-pkill -f 'stubs/paytm.py|fastcgi-mono-server4' || true
+pkill -f 'stubs/paytm.py|fastcgi-mono-server4|run/nginx.conf' || true
 sleep 1
 nohup python3 stubs/paytm.py >.run/paytm.log 2>&1 &
 nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9090 >.run/mono.log 2>&1 &
