@@ -109,14 +109,14 @@ public partial class PaymentGateway_RequestPaytm : System.Web.UI.Page
                             strInitiateTransResp = PGCommonMethods.ProcessPaytmAPI("2", dctParam);
                             if (strInitiateTransResp != "" && strInitiateTransResp.Length > 0)
                             {
-                                dynamic dynamicInitiateTransJsonObject = JsonConvert.DeserializeObject(strInitiateTransResp);
-                                var dynamicInitiateResultCode = dynamicInitiateTransJsonObject.body.resultInfo.resultCode;
-                                if (dynamicInitiateResultCode == "0000")
+                                dynamic dynamicProcessTransJsonObject = JsonConvert.DeserializeObject(strInitiateTransResp);
+                                var dynamicProcessResultCode = dynamicProcessTransJsonObject.body.resultInfo.resultCode;
+                                if (dynamicProcessResultCode == "0000")
                                 {
-                                    if (dynamicInitiateTransJsonObject.body.resultInfo.resultStatus == "S")
+                                    if (dynamicProcessTransJsonObject.body.resultInfo.resultStatus == "S")
                                     {
-                                        strBankUrl = Convert.ToString(dynamicInitiateTransJsonObject.body.bankForm.redirectForm.actionUrl);
-                                        strformData = Convert.ToString(JsonConvert.SerializeObject(dynamicInitiateTransJsonObject.body.bankForm.redirectForm.content));
+                                        strBankUrl = Convert.ToString(dynamicProcessTransJsonObject.body.bankForm.redirectForm.actionUrl);
+                                        strformData = Convert.ToString(JsonConvert.SerializeObject(dynamicProcessTransJsonObject.body.bankForm.redirectForm.content));
                                         Database dbPG = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true);
                                         dbPG.ExecuteNonQuery("stp_PGInsertFundTransferRequest", strTransRefNo, strQuery, strMid, strBankId, strProductId);
                                         bIsSuccess = true;
@@ -124,12 +124,12 @@ public partial class PaymentGateway_RequestPaytm : System.Web.UI.Page
                                     }
                                     else
                                     {
-                                        LogWriter.WriteLog("RequestPaytm.aspx", "Page_Load", "ProcessTransactionAPI Error response: " + JsonConvert.SerializeObject(dynamicInitiateTransJsonObject.body), "PG");
+                                        LogWriter.WriteLog("RequestPaytm.aspx", "Page_Load", "ProcessTransactionAPI Error response: " + JsonConvert.SerializeObject(dynamicProcessTransJsonObject.body), "PG");
                                     }
                                 }
                                 else
                                 {
-                                    LogWriter.WriteLog("RequestPaytm.aspx", "Page_Load", "ProcessTransactionAPI Error response: " + JsonConvert.SerializeObject(dynamicInitiateTransJsonObject.body), "PG");
+                                    LogWriter.WriteLog("RequestPaytm.aspx", "Page_Load", "ProcessTransactionAPI Error response: " + JsonConvert.SerializeObject(dynamicProcessTransJsonObject.body), "PG");
                                 }
                             }
                             else
