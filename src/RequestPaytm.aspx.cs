@@ -116,7 +116,7 @@ public partial class PaymentGateway_RequestPaytm : System.Web.UI.Page
                                     if (dynamicProcessTransJsonObject.body.resultInfo.resultStatus == "S")
                                     {
                                         strBankUrl = Convert.ToString(dynamicProcessTransJsonObject.body.bankForm.redirectForm.actionUrl);
-                                        strformData = Convert.ToString(JsonConvert.SerializeObject(dynamicProcessTransJsonObject.body.bankForm.redirectForm.content));
+                                        strformData = JsonConvert.SerializeObject(dynamicProcessTransJsonObject.body.bankForm.redirectForm.content);
                                         Database dbPG = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true);
                                         dbPG.ExecuteNonQuery("stp_PGInsertFundTransferRequest", strTransRefNo, strQuery, strMid, strBankId, strProductId);
                                         bIsSuccess = true;
